@@ -198,7 +198,7 @@ namespace SurfaceAnalyzer
                 neighbor[i] = Vertices[i].Vertices.Select(x => x.GaussCurvature() * scale * scale).ToList();
             }
 
-            var stateSet = Entropy.GetState_Dorlevio(state, neighbor, V, E);
+            var stateSet = ((int[] stateNow, List<int>[] stateNext))Entropy.GetState_Dorlevio(state, neighbor, V, E);
             return new Entropy(V, E, stateSet.stateNow, stateSet.stateNext);
         }
 
