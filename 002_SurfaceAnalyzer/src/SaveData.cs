@@ -7,14 +7,11 @@ namespace SurfaceAnalyzer
 {
     public static class SaveData
     {
-        /// <summary>
-        /// The path is joined with a backslash, so this only forms a valid path on Windows.
-        /// </summary>
         public static void SaveSTL(PolygonModel surface, string filePath, string name)
         {
             var stlString = MakeTrianglesToSTL(surface);
 
-            using (StreamWriter sw = new StreamWriter(filePath + @"\" + name + @".stl"))
+            using (StreamWriter sw = new StreamWriter(Path.Combine(filePath, name + ".stl")))
             {
                 sw.Write(stlString);
             }

@@ -9,9 +9,11 @@ using Xunit;
 
 namespace SurfaceAnalyzer.Tests
 {
-    public class SurfaceAnalyzerTests
+    public class SurfaceAnalyzerTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+
+        public void Dispose() => Directory.Delete(_folder, true);
 
         /// <summary>
         /// The octahedron with corners (±1,0,0), (0,±1,0), (0,0,±1), stretched by scale, every face
@@ -90,6 +92,17 @@ namespace SurfaceAnalyzer.Tests
         {
             Assert.Null(LoadData.LoadSTL(Path.Combine(_folder, "missing.stl")));
             Assert.Null(LoadData.LoadSTL(WriteBinaryStl(9)));
+        }
+
+        [Fact]
+        public void SaveSTL_WritesIntoTheFolderAsXMinusZY()
+        {
+            SaveData.SaveSTL(new PolygonModel(Octahedron(new Vector3(2, 1, 0.5f))), _folder, "oct");
+
+            var loaded = LoadData.LoadSTL(Path.Combine(_folder, "oct.stl"));
+            Assert.Equal(8, loaded.Faces.Count);
+            Assert.Equal(6, loaded.Vertices.Count);
+            Assert.Contains(loaded.Vertices, v => v.P == new Vector3(0, -0.5f, 0));
         }
 
         [Fact]
