@@ -114,6 +114,15 @@ namespace SurfaceAnalyzer.Tests
         }
 
         [Fact]
+        public void AverageCurvatureIntegration_PairsEachEdgeWithTheFaceAcrossIt()
+        {
+            var faces = Octahedron(Vector3.One);
+            Assert.Equal(10.4451, new PolygonModel(faces).AverageCurvatureIntegration(), 3);
+            faces.Reverse();
+            Assert.Equal(10.4451, new PolygonModel(faces).AverageCurvatureIntegration(), 3);
+        }
+
+        [Fact]
         public void CurvatureEntropy_IsZeroForOctahedronAndFollowsTheRuleOnGivenStates()
         {
             var entropy = Octahedron().CurvatureEntropy(6, 1.0);
