@@ -49,7 +49,7 @@ namespace SurfaceAnalyzer
 
                     // The edge point is the mean of the two adjacent face points and the two edge
                     // ends.
-                    E = (f1.FacePoint() + f2.FacePoint() + v.P + item.P) / 4;
+                    E = (f1.FacePoint() + f2.FacePoint() + (v.P + item.P)) / 4;
 
 
                     // The two triangles come in opposite corner order around E, so the new faces

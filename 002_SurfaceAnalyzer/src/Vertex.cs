@@ -129,10 +129,10 @@ namespace SurfaceAnalyzer
                     sum += v.P;
                 }
             }
-            // Each face holds this vertex once, so subtracting Faces.Count · P leaves the two
-            // other corners of each face. Dividing by 2 per face then averages them, which, taken
-            // relative to the origin, is the mean edge midpoint offset.
-            _AverageOfMiddlePoints = (sum - Faces.Count * P) / Faces.Count / 2;
+            // Each face holds this vertex once, so adding Faces.Count · P gives 2P plus the two
+            // other corners per face. Dividing by 4 per face then averages the midpoints of the
+            // two edges that meet here.
+            _AverageOfMiddlePoints = (sum + Faces.Count * P) / Faces.Count / 4;
             return _AverageOfMiddlePoints;
         }
 

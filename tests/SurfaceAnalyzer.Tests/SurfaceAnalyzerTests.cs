@@ -123,6 +123,20 @@ namespace SurfaceAnalyzer.Tests
         }
 
         [Fact]
+        public void SubdivisionSurface_KeepsTheMeshClosedAndRound()
+        {
+            var once = ShapeTransform.SubdivisionSurface(Octahedron());
+            Assert.Equal(48, once.Faces.Count);
+            Assert.Equal(26, once.Vertices.Count);
+            Assert.Equal(1, once.GaussCurvatureIntegration(), 4);
+
+            var twice = ShapeTransform.SubdivisionSurface(once);
+            Assert.Equal(146, twice.Vertices.Count);
+            Assert.Equal(1, twice.GaussCurvatureIntegration_noABS(), 4);
+            Assert.Equal(1, twice.GaussCurvatureIntegration(), 4);
+        }
+
+        [Fact]
         public void CurvatureEntropy_IsZeroForOctahedronAndFollowsTheRuleOnGivenStates()
         {
             var entropy = Octahedron().CurvatureEntropy(6, 1.0);
