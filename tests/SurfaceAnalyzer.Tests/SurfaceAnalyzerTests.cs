@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Numerics;
+using System.Reflection;
 using System.Text;
 using SurfaceAnalyzer;
 using Xunit;
@@ -164,6 +165,18 @@ namespace SurfaceAnalyzer.Tests
             model.MoveTo(new Vector3(5, 5, 5), model.GravityPoint());
             AssertNear(new Vector3(5, 5, 5), model.GravityPoint());
             Assert.Equal(1, model.MaxDiameter(), 4);
+        }
+
+        [Fact]
+        public void StringTable_ReadsEveryStringFromTheEmbeddedResource()
+        {
+            var table = typeof(PolygonModel).Assembly.GetType("Gyro3dMonitor.Resources.Resource");
+            var strings = table.GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .Where(p => p.PropertyType == typeof(string)).ToList();
+
+            Assert.NotEmpty(strings);
+            Assert.All(strings, p => Assert.False(string.IsNullOrEmpty((string)p.GetValue(null)), p.Name));
+            Assert.Equal("Close", table.GetProperty("button_Close", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
         }
     }
 }
