@@ -5,7 +5,6 @@ using System.Linq;
 using System.Numerics;
 using System.Reflection;
 using System.Text;
-using SurfaceAnalyzer;
 using Xunit;
 
 namespace SurfaceAnalyzer.Tests
