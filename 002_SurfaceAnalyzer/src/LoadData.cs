@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Numerics;
@@ -159,9 +160,8 @@ namespace SurfaceAnalyzer
                     while (i + num < str_List.Count && str_List[i + num] != "endfacet")
                     {
                         double result;
-                        // TryParse follows the current culture, so under a comma-decimal locale,
-                        // dot decimals may not parse.
-                        if (double.TryParse(str_List[i + num], out result)) { fv[count] = (float)result; count++; }
+                        // STL numbers use dot decimals, so they parse in the invariant culture.
+                        if (double.TryParse(str_List[i + num], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) { fv[count] = (float)result; count++; }
                         num++;
                     }
                     i += num;

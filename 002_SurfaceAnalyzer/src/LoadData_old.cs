@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Numerics;
@@ -11,7 +12,7 @@ namespace SurfaceAnalyzer
     {       
         /// <summary>
         /// Same detection as LoadData.LoadSTL, but it reads only the first two lines up front. A
-        /// one-line file makes ReadLine return null, and TrimStart then throws.
+        /// file without a second line goes on as binary, and so fails to load.
         /// </summary>
         public static PolygonModel LoadSTL(string filePath, bool Analyse = false)
         {
@@ -23,9 +24,9 @@ namespace SurfaceAnalyzer
 
             List<Triangle> model = new List<Triangle>();
 
-            StreamReader SR = new StreamReader(filePath);//ライン取り出し用
+            using StreamReader SR = new StreamReader(filePath);//ライン取り出し用
             SR.ReadLine();
-            string TestStr = SR.ReadLine().TrimStart();
+            string TestStr = SR.ReadLine()?.TrimStart() ?? "";
             SR.Close();
 
             if (TestStr.Length >= 5 && TestStr.Substring(0, 5) == "facet")//ascii
@@ -101,13 +102,11 @@ namespace SurfaceAnalyzer
         {
             List<Triangle> Triangles = new List<Triangle>();
 
-            // Only CRLF line breaks are replaced, so a file using bare LF keeps "\n" inside tokens
-            // and the keywords no longer match.
             stl = stl.Replace("\r\n", " ");
+            stl = stl.Replace("\n", " ");
             stl = stl.Replace("\t", " ");
-            // Double spaces are deleted outright, not collapsed to one, so a run of exactly two
-            // spaces can join two tokens together.
-            stl = stl.Replace("  ", "");
+            // Runs of spaces are collapsed to one.
+            while (stl.Contains("  ")) stl = stl.Replace("  ", " ");
             // "e+00" is handled first. Otherwise the "e+0" rule would turn it into "e00".
             stl = stl.Replace("e+00", "e0");
             stl = stl.Replace("e+0", "e0");
@@ -126,7 +125,7 @@ namespace SurfaceAnalyzer
                     while (str[i + num] != "endfacet")
                     {
                         double result;
-                        if (double.TryParse(str[i + num], out result)) { fv[count] = (float)result; count++; }
+                        if (double.TryParse(str[i + num], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) { fv[count] = (float)result; count++; }
                         num++;
                     }
                     i += num;

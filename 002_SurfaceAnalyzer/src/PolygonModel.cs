@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 
@@ -61,9 +62,9 @@ namespace SurfaceAnalyzer
 
                         // The key must be built the same way as in ContainVertex2, or later
                         // lookups for the same point will miss.
-                        string key = faces[f][i].X.ToString() + ","
-                                    + faces[f][i].Y.ToString() + ","
-                                    + faces[f][i].Z.ToString();
+                        string key = faces[f][i].X.ToString(CultureInfo.InvariantCulture) + ","
+                                    + faces[f][i].Y.ToString(CultureInfo.InvariantCulture) + ","
+                                    + faces[f][i].Z.ToString(CultureInfo.InvariantCulture);
 
                         _vertices.Add(key, v[i]);
                     }
@@ -95,9 +96,9 @@ namespace SurfaceAnalyzer
         /// </summary>
         private int ContainVertex2(Vector3 vec)
         {
-            string key = vec.X.ToString() + ","
-                        + vec.Y.ToString() + ","
-                        + vec.Z.ToString();
+            string key = vec.X.ToString(CultureInfo.InvariantCulture) + ","
+                        + vec.Y.ToString(CultureInfo.InvariantCulture) + ","
+                        + vec.Z.ToString(CultureInfo.InvariantCulture);
             if (_vertices.ContainsKey(key))
                 return _vertices[key];
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -12,8 +13,15 @@ namespace SurfaceAnalyzer.Tests
     public class SurfaceAnalyzerTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        private static readonly CultureInfo CommaDecimals = new CultureInfo("de-DE");
+        private static readonly Func<string, PolygonModel>[] Loaders = { p => LoadData.LoadSTL(p), p => LoadData_old.LoadSTL(p) };
 
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = _culture;
+            Directory.Delete(_folder, true);
+        }
 
         /// <summary>
         /// The octahedron with corners (±1,0,0), (0,±1,0), (0,0,±1), stretched by scale, every face
@@ -39,12 +47,12 @@ namespace SurfaceAnalyzer.Tests
         private string WriteAsciiStl(string newLine)
         {
             var stl = new StringBuilder("solid test" + newLine);
-            foreach (var f in Octahedron(Vector3.One))
+            foreach (var f in Octahedron(new Vector3(2, 1, 0.5f)))
             {
-                stl.Append("  facet normal 0 0 0" + newLine + "    outer loop" + newLine);
+                stl.Append(" facet normal 0 0 0" + newLine + "  outer loop" + newLine);
                 foreach (var v in f)
-                    stl.Append("      vertex " + v.X + " " + v.Y + " " + v.Z + newLine);
-                stl.Append("    endloop" + newLine + "  endfacet" + newLine);
+                    stl.Append(FormattableString.Invariant($"   vertex {v.X} {v.Y} {v.Z}") + newLine);
+                stl.Append("  endloop" + newLine + " endfacet" + newLine);
             }
             stl.Append("endsolid test" + newLine);
             var path = Path.Combine(_folder, "ascii" + newLine.Length + ".stl");
@@ -59,7 +67,7 @@ namespace SurfaceAnalyzer.Tests
             {
                 writer.Write(new byte[80]);
                 writer.Write(count);
-                foreach (var f in Octahedron(Vector3.One))
+                foreach (var f in Octahedron(new Vector3(2, 1, 0.5f)))
                 {
                     foreach (var v in new[] { Vector3.Zero }.Concat(f))
                     {
@@ -79,25 +87,41 @@ namespace SurfaceAnalyzer.Tests
         [Fact]
         public void LoadSTL_ReadsAsciiWithLfOrCrLfAndBinary_MergingSharedCorners()
         {
-            foreach (var path in new[] { WriteAsciiStl("\n"), WriteAsciiStl("\r\n"), WriteBinaryStl(8) })
-            {
-                var model = LoadData.LoadSTL(path);
-                Assert.Equal(8, model.Faces.Count);
-                Assert.Equal(6, model.Vertices.Count);
-            }
+            var paths = new[] { WriteAsciiStl("\n"), WriteAsciiStl("\r\n"), WriteBinaryStl(8) };
+            // The files hold dot decimals; a comma-decimal culture must not change what they read as.
+            CultureInfo.CurrentCulture = CommaDecimals;
+            foreach (var load in Loaders)
+                foreach (var path in paths)
+                {
+                    var model = load(path);
+                    Assert.Equal(8, model.Faces.Count);
+                    Assert.Equal(6, model.Vertices.Count);
+                    Assert.Contains(model.Vertices, v => v.P == new Vector3(0, 0, 0.5f));
+                }
+
+            var apart = new PolygonModel(new List<Vector3[]> { new[] { new Vector3(1.5f, 2, 0), new Vector3(1, 5.2f, 0), Vector3.Zero } });
+            Assert.Equal(3, apart.Vertices.Count);
         }
 
         [Fact]
-        public void LoadSTL_ReturnsNullForMissingFileAndForBinaryCountPastItsData()
+        public void LoadSTL_ReturnsNullForMissingFileBinaryCountPastItsDataAndOneLineFile()
         {
-            Assert.Null(LoadData.LoadSTL(Path.Combine(_folder, "missing.stl")));
-            Assert.Null(LoadData.LoadSTL(WriteBinaryStl(9)));
+            var oneLine = Path.Combine(_folder, "oneline.stl");
+            File.WriteAllText(oneLine, "solid empty");
+            foreach (var load in Loaders)
+            {
+                Assert.Null(load(Path.Combine(_folder, "missing.stl")));
+                Assert.Null(load(WriteBinaryStl(9)));
+                Assert.Null(load(oneLine));
+            }
         }
 
         [Fact]
         public void SaveSTL_WritesIntoTheFolderAsXMinusZY()
         {
+            CultureInfo.CurrentCulture = CommaDecimals;
             SaveData.SaveSTL(new PolygonModel(Octahedron(new Vector3(2, 1, 0.5f))), _folder, "oct");
+            CultureInfo.CurrentCulture = _culture;
 
             var loaded = LoadData.LoadSTL(Path.Combine(_folder, "oct.stl"));
             Assert.Equal(8, loaded.Faces.Count);
