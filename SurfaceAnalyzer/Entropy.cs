@@ -202,13 +202,13 @@ namespace SurfaceAnalyzer
             {
                 for (int j = 0; j < V; j++)
                 {
-                    var max = minNum + divnum * j;
-                    var min = minNum + divnum * (j + 1);
-                    if (max <= list[i] && list[i] < min)
+                    var lower = minNum + divnum * j;
+                    var upper = minNum + divnum * (j + 1);
+                    if (lower <= list[i] && list[i] < upper)
                     {
                         stateNow[i] = j;
                     }
-                    else if (j == V - 1 && list[i] >= min)
+                    else if (j == V - 1 && list[i] >= upper)
                     {
                         stateNow[i] = V - 1;
                     }

@@ -23,9 +23,9 @@ namespace SurfaceAnalyzer
         /// Copies the points into a new array, so later edits to the Triangle do not reach the
         /// model.
         /// </summary>
-        public static implicit operator Vector3[] (Triangle triangles)
+        public static implicit operator Vector3[] (Triangle triangle)
         {
-            return new[] { triangles[0], triangles[1], triangles[2] };
+            return new[] { triangle[0], triangle[1], triangle[2] };
         }
     }
     public static class LoadData

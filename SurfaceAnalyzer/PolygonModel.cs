@@ -243,14 +243,14 @@ namespace SurfaceAnalyzer
             var faces = new Face[2];
             foreach (var f in v1.FacesIndex)
             {
-                var sum = Array.IndexOf(Faces[f].VerticesIndex, v1.Index);
-                var jugde1 = (sum + 1) % 3;
-                var jugde2 = (sum + 2) % 3;
-                if (Faces[f].VerticesIndex[jugde1] == v2.Index)
+                var position = Array.IndexOf(Faces[f].VerticesIndex, v1.Index);
+                var next = (position + 1) % 3;
+                var previous = (position + 2) % 3;
+                if (Faces[f].VerticesIndex[next] == v2.Index)
                 {
                     faces[0] = Faces[f];
                 }
-                else if (Faces[f].VerticesIndex[jugde2] == v2.Index)
+                else if (Faces[f].VerticesIndex[previous] == v2.Index)
                 {
                     faces[1] = Faces[f];
                 }
