@@ -72,7 +72,7 @@ namespace SurfaceAnalyzer
             {
                 // Share of samples in state i; for example, 3 of 12 samples in state 2 gives
                 // pBorn[2] = 0.25.
-                pBorn[i] = (double)stateNow.Where(x => x == i).Count() / (double)stateNow.Count();
+                pBorn[i] = (double)stateNow.Where(x => x == i).Count() / stateNow.Count();
             }
 
             return pBorn;
@@ -130,11 +130,9 @@ namespace SurfaceAnalyzer
             int[] stateNow = new int[valueNow.Length];
             List<int>[] stateNext = new List<int>[valueNow.Length];
 
-            // The local function reads this Emin and the parameter E, while the bin width comes
-            // from arg.
             double Emin = -1 * E;
 
-            var arg = new { Emin = -1 * E, E = E, V = V, divnum = 2 * E / (V - 2) };
+            var divnum = 2 * E / (V - 2);
 
             int GetState(double value)
             {
@@ -152,8 +150,8 @@ namespace SurfaceAnalyzer
                     // returned only when no bin matches, such as for NaN.
                     for (int i = 0; i < V; i++)
                     {
-                        var a = Emin + arg.divnum * i;
-                        var b = Emin + arg.divnum * (i + 1);
+                        var a = Emin + divnum * i;
+                        var b = Emin + divnum * (i + 1);
 
                         if (a <= value && value < b)
                         {

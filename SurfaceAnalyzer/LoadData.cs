@@ -99,12 +99,9 @@ namespace SurfaceAnalyzer
         private static List<Triangle> Load_STL_Binary(byte[] bytes)//STL Binary
         {
             List<Triangle> Triangles = new List<Triangle>();
-            var header = BitConverter.ToChar(bytes, 0);
             // The binary layout is an 80-byte header, then a uint32 triangle count, then 50-byte
             // records of 12 floats followed by a 2-byte attribute.
             var num = BitConverter.ToUInt32(bytes, 80);
-
-            int dNum = (int)num / 100;
 
             for (int i = 0; i < num; i++)
             {

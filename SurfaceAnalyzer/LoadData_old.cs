@@ -67,10 +67,7 @@ namespace SurfaceAnalyzer
         private static List<Triangle> Load_STL_Binary(byte[] bytes)//STL Binary
         {
             List<Triangle> Triangles = new List<Triangle>();
-            var header = BitConverter.ToChar(bytes, 0);
             var num = BitConverter.ToUInt32(bytes, 80);
-
-            int dNum = (int)num / 100;
 
             for (int i = 0; i < num; i++)
             {

@@ -259,7 +259,7 @@ namespace SurfaceAnalyzer
             {
                 Console.WriteLine("error:GetFaceIncludeVertices");
             }
-            return faces.ToArray();
+            return faces;
         }
         /// <summary>
         /// rotate around x-axis

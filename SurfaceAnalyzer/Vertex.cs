@@ -80,11 +80,10 @@ namespace SurfaceAnalyzer
                 ShapeVec[i] = ver.Length();
 
                 //Normal Angle
-                int indexNow = i;
                 // Each face is paired with the face across its Item1 edge, the edge from this
                 // vertex to the corner that follows it in the face.
                 var next = _polygon.Vertices[Faces[i].VerticesIndex[(Array.IndexOf(Faces[i].VerticesIndex, Index) + 1) % 3]];
-                var vcs1 = Faces[indexNow].GetVecAtVertex(Index);
+                var vcs1 = Faces[i].GetVecAtVertex(Index);
                 var vcs2 = _polygon.GetFaceIncludeVertices(this, next)[1].GetVecAtVertex(Index);
                 Vector3 vnorm1 = Vector3.Cross(vcs1.Item1, vcs1.Item2);
                 Vector3 vnorm2 = Vector3.Cross(vcs2.Item1, vcs2.Item2);
