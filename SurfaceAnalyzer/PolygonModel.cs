@@ -17,9 +17,9 @@ namespace SurfaceAnalyzer
         /// match exactly are merged.
         /// </summary>
         private Dictionary<string, int> _vertices;
-        public Vector3 Origin = new Vector3(0, 0, 0);
+        public Vector3 Origin = Vector3.Zero;
         /// <summary>
-        /// Every face is a triangle, and the wrap-arounds below use modulo 3 to match.
+        /// Every face is a triangle, and the wrap-arounds below use it as the modulus.
         /// </summary>
         private const int GON = 3;
         private double _GCI;
@@ -77,7 +77,7 @@ namespace SurfaceAnalyzer
                     // Each corner v[i] is added to the neighbour list of the next corner in the
                     // face. Neighbours are added one per face, so a vertex shared by k faces gets
                     // k entries, and that list is what Vertex.Vertices walks.
-                    Vertices[v[(i + 1) % 3]].VertexIndex.Add(v[i]);
+                    Vertices[v[(i + 1) % GON]].VertexIndex.Add(v[i]);
                 }
                 Faces.Add(face);
             }
@@ -244,8 +244,8 @@ namespace SurfaceAnalyzer
             foreach (var f in v1.FacesIndex)
             {
                 var position = Array.IndexOf(Faces[f].VerticesIndex, v1.Index);
-                var next = (position + 1) % 3;
-                var previous = (position + 2) % 3;
+                var next = (position + 1) % GON;
+                var previous = (position + 2) % GON;
                 if (Faces[f].VerticesIndex[next] == v2.Index)
                 {
                     faces[0] = Faces[f];
@@ -268,7 +268,7 @@ namespace SurfaceAnalyzer
         /// <returns></returns>
         public PolygonModel RotateX(float theta)
         {
-            return RotateX(theta, new Vector3(0, 0, 0));
+            return RotateX(theta, Vector3.Zero);
         }
         public PolygonModel RotateX(float theta, Vector3 center)
         {
@@ -297,7 +297,7 @@ namespace SurfaceAnalyzer
         /// <returns></returns>
         public PolygonModel RotateY(float theta)
         {
-            return RotateY(theta, new Vector3(0, 0, 0));
+            return RotateY(theta, Vector3.Zero);
         }
         public PolygonModel RotateY(float theta, Vector3 center)
         {
@@ -322,7 +322,7 @@ namespace SurfaceAnalyzer
         /// <returns></returns>
         public PolygonModel RotateZ(float theta)
         {
-            return RotateZ(theta, new Vector3(0, 0, 0));
+            return RotateZ(theta, Vector3.Zero);
         }
         public PolygonModel RotateZ(float theta, Vector3 center)
         {
